@@ -94,8 +94,8 @@ namespace taldenex
 						string fileName = Path.GetFileName(filePath);
 						string fileMD5 = pair.Key;
 
-						// A match appends keys with node.Add; a second index entry with the same
-						// name adds them again rather than skipping.
+						// A match sets keys with node.Add; a second index entry with the same
+						// name sets them again, and the later values stand.
 						if(compareString(fileName, imageUrl))
 						{
 							node.Add("image_md5", new SimpleJSON.JSONData(fileMD5));	
