@@ -60,6 +60,11 @@ namespace taldenex
 
 		public static bool compareString(string a, string b)
 		{
+			// A field or file name that is missing matches nothing.
+			if(a == null || b == null)
+			{
+				return false;
+			}
 			// Dots and spaces both become underscores and case is dropped, so "Cover Page.PNG" and
 			// "cover_page_png" match.
 			string aClean = a.Replace(".", "_").Replace(" ", "_").ToLower();
@@ -92,7 +97,7 @@ namespace taldenex
 					{
 						string filePath = pair.Value;
 						string fileName = Path.GetFileName(filePath);
-						string fileMD5 = pair.Key;
+						string fileMD5 = pair.Key.Split('#')[0];
 
 						// A match sets keys with node.Add; a second index entry with the same
 						// name sets them again, and the later values stand.
@@ -130,7 +135,7 @@ namespace taldenex
 
 					// Bundle entries sit one level deeper, under each language's ARContent array,
 					// and get their own pass over fileList.
-					foreach(SimpleJSON.JSONNode lang in node["Languages"].AsArray)
+					foreach(SimpleJSON.JSONNode lang in node["Languages"]?.AsArray ?? new SimpleJSON.JSONArray())
 					{
 						if(lang != null && lang["ARContent"] != null)
 						{
@@ -143,7 +148,7 @@ namespace taldenex
 								{
 									string filePath = pair.Value;
 									string fileName = Path.GetFileName(filePath);
-									string fileMD5 = pair.Key;
+									string fileMD5 = pair.Key.Split('#')[0];
 
 									if(compareString(fileName, bundleIOSUrl))
 									{
@@ -175,12 +180,12 @@ namespace taldenex
 				if(node != null && node["key"] != null && node["patch"] != null)
 				{
 					string md5 = (string) node["key"];
-					// A repeated checksum gets the running counter appended so Dictionary.Add does
-					// not throw; e.g. a second "abc" becomes "abc0", the next repeat anywhere
-					// "abc1".
+					// A repeated checksum gets "#" and the running counter appended so Dictionary.Add
+					// does not throw; e.g. a second "abc" becomes "abc#0", the next repeat anywhere
+					// "abc#1". ParseConfigs writes only the part before the "#".
 					if(fileList.ContainsKey(md5))
 					{
-						fileList.Add(md5 + "" + asd.ToString(), (string) node["patch"]);
+						fileList.Add(md5 + "#" + asd.ToString(), (string) node["patch"]);
 						asd += 1;
 					}
 					else

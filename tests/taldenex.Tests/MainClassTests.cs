@@ -17,15 +17,15 @@ namespace taldenex.Tests
 		public void AnnotatesMatchedFieldsAndWritesTabIndentedJson()
 		{
 			MainClass.fileList.Clear();
-			string books = """{"books":[{"image":"Cover Page.PNG","dataset_dat":"a.dat","dataset_xml":"-","first_page_dat":"-","first_page_xml":"-","n":1.50,"Languages":[{"ARContent":[{"bundle_android":"r.apk","bundle_ios":"-"}]},{"code":"fr"}]},null,{"image":"-","dataset_dat":"-","dataset_xml":"-","first_page_dat":"-","first_page_xml":"b.xml","Languages":[]}]}""";
+			string books = """{"books":[{"image":"Cover Page.PNG","dataset_dat":"a.dat","dataset_xml":"-","first_page_dat":"-","first_page_xml":"-","n":1.50,"Languages":[{"ARContent":[{"bundle_android":"r.apk"}]},{"code":"fr"}]},null,{"image":"-","dataset_dat":"-","first_page_dat":"-","first_page_xml":"b.xml"}]}""";
 			File.WriteAllText(Path.Combine(folder, "c.json"), books);
 			File.WriteAllText(Path.Combine(folder, "i.json"), """{"filesdata":[{"key":"m1","patch":"f/cover_page_png"},{"key":"m2","patch":"f/A.DAT"},{"key":"m2","patch":"f/b.xml"},{"key":"m3","patch":"f/r.apk"},{"key":"m4","patch":"g/a.dat"}]}""");
 			MainClass.Main(new[] { Path.Combine(folder, "c.json"), Path.Combine(folder, "i.json"), Path.Combine(folder, "o.json") });
 			string written = File.ReadAllText(Path.Combine(folder, "o.json"));
 			Assert.Equal(books
 				.Replace("\"fr\"}]", "\"fr\"}],\"image_md5\":\"m1\",\"image_file\":\"f/cover_page_png\",\"dataset_dat_md5\":\"m4\",\"dataset_dat_file\":\"g/a.dat\"")
-				.Replace("\"-\"}]", "\"-\",\"bundle_android_md5\":\"m3\",\"bundle_android_file\":\"f/r.apk\"}]")
-				.Replace("[]", "[],\"first_page_xml_md5\":\"m20\",\"first_page_xml_file\":\"f/b.xml\""), JSONNode.Parse(written).ToString());
+				.Replace("\"r.apk\"}", "\"r.apk\",\"bundle_android_md5\":\"m3\",\"bundle_android_file\":\"f/r.apk\"}")
+				.Replace("\"b.xml\"}", "\"b.xml\",\"first_page_xml_md5\":\"m2\",\"first_page_xml_file\":\"f/b.xml\"}"), JSONNode.Parse(written).ToString());
 			Assert.StartsWith("{\n\t\"books\": [\n\t\t{\n\t\t\t\"image\": \"Cover Page.PNG\",\n", written);
 		}
 
