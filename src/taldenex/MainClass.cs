@@ -56,7 +56,7 @@ namespace taldenex
 			}
 		}
 
-		private static int asd = 0;
+		private static int repeatCounter = 0;
 
 		public static bool compareString(string a, string b)
 		{
@@ -185,8 +185,8 @@ namespace taldenex
 					// "abc#1". ParseConfigs writes only the part before the "#".
 					if(fileList.ContainsKey(md5))
 					{
-						fileList.Add(md5 + "#" + asd.ToString(), (string) node["patch"]);
-						asd += 1;
+						fileList.Add(md5 + "#" + repeatCounter.ToString(), (string) node["patch"]);
+						repeatCounter += 1;
 					}
 					else
 					{
